@@ -455,18 +455,7 @@ namespace myDictionaryGenie
 		
 		private static void LogMessage(string pModule, string pMethod, string pTask, string pStatus, string pMsg)
 		{
-			// This is a tab character, so each log entry is tab-separated despite the variable
-			// name.
-			char chrComma = '\u0009';
-			
-			// Entries accumulate in a shared string with no limit; each one is terminated by a
-			// newline.
-			CGlobalAppln.ApplnDebugString += DateTime.Now.ToString() + chrComma + 
-			                                 pModule + chrComma + 
-			                                 pMethod + chrComma + 
-			                                 pTask + chrComma +  
-			                                 pStatus + chrComma +
-			                                 pMsg + System.Environment.NewLine;
+			CGlobalAppln.LogMessage(pModule, pMethod, pTask, pStatus, pMsg);
 		}
 
 	}

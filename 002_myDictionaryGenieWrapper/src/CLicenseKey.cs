@@ -46,7 +46,7 @@ namespace myDictionaryGenieWrapper
                 this._oData = new CWrapperData();
                 this._oData.DbDatasourceType = "ACCESS";
                 strApp = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
-                strApp = strApp.Replace(@"file:\", "");
+                strApp = strApp.Replace(@"file:\", "").Replace("file:", "");
                 this._oData.DbServerName = strApp;
                 this._oData.DbPassword = "<DB_PASSWORD>";
                 this._oData.DbDatabaseName = CStatic.DbName;

@@ -44,7 +44,7 @@ namespace myDictionaryGenieWrapper
                 this._oData = new CWrapperData();
                 this._oData.DbDatasourceType = "ACCESS";
                 strApp = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
-                strApp = strApp.Replace(@"file:\", "");
+                strApp = strApp.Replace(@"file:\", "").Replace("file:", "");
                 this._oData.DbServerName = strApp;
                 this._oData.DbPassword = "<DB_PASSWORD>";
                 this._oData.DbDatabaseName = CStatic.DbName;
@@ -97,6 +97,19 @@ namespace myDictionaryGenieWrapper
                     this.ReadAloudTime = drow[2].ToString();
                     this.TermsAccepted = drow[3].ToString();
                     break;
+                }
+
+                //The one settings row that the save methods update
+                //is added on first read, after the first use check
+                if (DataTableObject.Rows.Count == 0)
+                {
+                    strSQL = "INSERT INTO " + strDbTableName + " (UserName) VALUES (NULL)";
+                    SQL = strSQL;
+                    PropResult = _oData.DbSet("Action", strSQL);
+                    if (PropResult != "True")
+                    {
+                        return PropResult + "; SQL: " + strSQL;
+                    }
                 }
 
                 return "True";

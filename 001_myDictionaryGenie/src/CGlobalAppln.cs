@@ -1,0 +1,29 @@
+using System;
+
+namespace myDictionaryGenie
+{
+	/// <summary>
+	/// Application-wide state: the debug log that every class writes to and the speech voice in use.
+	/// </summary>
+	public static class CGlobalAppln
+	{
+		public static string ApplnDebugString = "";
+		public static string SettingsSpeechVoiceName = "";
+
+		public static void LogMessage(string pModule, string pMethod, string pTask, string pStatus, string pMsg)
+		{
+			// This is a tab character, so each log entry is tab-separated despite the variable
+			// name.
+			char chrComma = '\u0009';
+			
+			// Entries accumulate in a shared string with no limit; each one is terminated by a
+			// newline.
+			ApplnDebugString += DateTime.Now.ToString() + chrComma + 
+			                    pModule + chrComma + 
+			                    pMethod + chrComma + 
+			                    pTask + chrComma +  
+			                    pStatus + chrComma +
+			                    pMsg + System.Environment.NewLine;
+		}
+	}
+}
