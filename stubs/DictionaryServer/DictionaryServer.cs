@@ -63,7 +63,7 @@ namespace DictionaryServer
     private static string Page(Uri url)
     {
       string word = Uri.UnescapeDataString(url.AbsolutePath.Replace("/browse/", ""));
-      string file = Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "words.txt");
+      string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "words.txt");
       foreach (string line in File.ReadAllLines(file))
       {
         string[] entry = line.Split('|');
