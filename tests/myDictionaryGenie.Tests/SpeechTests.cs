@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Speech.Synthesis;
+using System.Threading;
 using Xunit;
 
 namespace myDictionaryGenie.Tests
@@ -24,6 +25,7 @@ namespace myDictionaryGenie.Tests
 
       Assert.Equal("True", CGlobalSpeech.SpeakText(true, "a longer text that takes a few seconds to speak"));
       Assert.Equal(SynthesizerState.Speaking, CGlobalSpeech.SpeechObj.State);
+      Thread.Sleep(300); // espeak-ng has started
       Assert.Contains("\0-v\0English (Great Britain)\0a longer text that takes a few seconds to speak\0", EspeakCommandLines());
       Assert.Equal("True", CGlobalSpeech.SpeakTextCancellAll());
       Assert.Equal(SynthesizerState.Ready, CGlobalSpeech.SpeechObj.State);
