@@ -382,6 +382,8 @@ namespace myDictionaryGenie
 			}
 			catch (Exception ex)
 			{
+				LastFetchStatus = "Done";
+				LastFetchError = "Exception: [GetData_Html] " + ex.Message;
 				ComputeProcessingTime("End");
 				LogMessage("CDictionary", strModule, strTask, "Exception", "Exception: " + ex.Message);
 				LogMessage("CDictionary", strModule, strTask, "End", "Done. Processing Time: " + ProcessingTime);				
@@ -426,6 +428,8 @@ namespace myDictionaryGenie
 			}
 			catch (Exception ex)
 			{
+				LastFetchStatus = "Done";
+				LastFetchError = "Exception: [GetData_SubHtml] " + ex.Message;
 				ComputeProcessingTime("End");
 				LogMessage("CDictionary", strModule, strTask, "Exception", "Exception: " + ex.Message);
 				LogMessage("CDictionary", strModule, strTask, "End", "Done. Processing Time: " + ProcessingTime);				

@@ -93,9 +93,7 @@ namespace myDictionaryGenie
           DebugString = DebugString + str + "; " + idx + System.Environment.NewLine;
           if (idx > -1)
           {
-            // Skips only one character past the match, so the rest of a multi-character marker
-            // stays at the front of the remaining text.
-            webPageOutput = strOutput.Substring(idx + 1).Replace("&nbsp;", "");
+            webPageOutput = strOutput.Substring(idx + str.Length).Replace("&nbsp;", "");
           }
           else
           {

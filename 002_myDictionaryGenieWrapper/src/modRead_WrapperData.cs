@@ -4,6 +4,7 @@ using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
 using System.Data.OleDb;
+using System.Text.RegularExpressions;
 namespace myDictionaryGenieWrapper
 {
     #region CStatic
@@ -21,7 +22,7 @@ namespace myDictionaryGenieWrapper
     //Used define the parameter for the stored procedures
     public class CParams
     {
-        public SqlDbType ParamDataType;
+        public SqlDbType ParamDataType = SqlDbType.NVarChar;
         public string ParamName = "";
         public string ParamValue = "";
         public ParameterDirection ParamDirection = ParameterDirection.Input;
@@ -126,11 +127,12 @@ namespace myDictionaryGenieWrapper
             }
             catch (SqlException oDBException)
             {
-                return oDBException.Message + "Connect string: " + _DbConnectString;
+                //The connect string is shown with its password masked
+                return oDBException.Message + "Connect string: " + Regex.Replace(_DbConnectString, @"(Password|Pwd)\s*=\s*(""(""""|[^""])*""|'(''|[^'])*'|[^;]*)", "$1=*****", RegexOptions.IgnoreCase);
             }
             catch (Exception oException)
             {
-                return oException.Message + "Connect string: " + _DbConnectString;
+                return oException.Message + "Connect string: " + Regex.Replace(_DbConnectString, @"(Password|Pwd)\s*=\s*(""(""""|[^""])*""|'(''|[^'])*'|[^;]*)", "$1=*****", RegexOptions.IgnoreCase);
             }
 
             return "False";
@@ -338,6 +340,11 @@ namespace myDictionaryGenieWrapper
                     if (pStoredProc == true)
                     {
                         oOleCmd.CommandType = CommandType.StoredProcedure;
+                        PropResult = _Set_OleParameters(oOleCmd, pArrayListParams);
+                        if (PropResult != "True")
+                        {
+                            return PropResult;
+                        }
                     }
                     else
                     {
@@ -427,6 +434,11 @@ namespace myDictionaryGenieWrapper
                     if (pStoredProc == true)
                     {
                         oOleCmd.CommandType = CommandType.StoredProcedure;
+                        PropResult = _Set_OleParameters(oOleCmd, pArrayListParams);
+                        if (PropResult != "True")
+                        {
+                            return PropResult;
+                        }
                     }
                     else
                     {
@@ -516,6 +528,11 @@ namespace myDictionaryGenieWrapper
                     if (pStoredProc == true)
                     {
                         oOleCmd.CommandType = CommandType.StoredProcedure;
+                        PropResult = _Set_OleParameters(oOleCmd, pArrayListParams);
+                        if (PropResult != "True")
+                        {
+                            return PropResult;
+                        }
                     }
                     else
                     {
@@ -561,6 +578,7 @@ namespace myDictionaryGenieWrapper
                 {
                     oParam = new SqlParameter();
                     oParam.ParameterName = Param.ParamName;
+                    oParam.SqlDbType = Param.ParamDataType;
                     oParam.Value = Param.ParamValue;
                     oParam.Direction = Param.ParamDirection;
                     pSqlCmd.Parameters.Add(oParam);
@@ -570,6 +588,34 @@ namespace myDictionaryGenieWrapper
             catch (SqlException ex)
             {
                 return ex.Message;
+            }
+            catch (Exception ex)
+            {
+                return ex.Message;
+            }
+        }
+
+        private string _Set_OleParameters(OleDbCommand pOleCmd, ArrayList pArrayListParams)
+        {
+            if (pArrayListParams == null)
+            {
+                return "True";
+            }
+
+            OleDbParameter oParam;
+            //Create required parameters
+
+            try
+            {
+                foreach (CParams Param in pArrayListParams)
+                {
+                    oParam = new OleDbParameter();
+                    oParam.ParameterName = Param.ParamName;
+                    oParam.Value = Param.ParamValue;
+                    oParam.Direction = Param.ParamDirection;
+                    pOleCmd.Parameters.Add(oParam);
+                }
+                return "True";
             }
             catch (Exception ex)
             {

@@ -3,7 +3,8 @@
 // batches and RPC calls of stored procedures) and hands each statement to SQLite on the database
 // file it is started with. Result values go back as text. A stored procedure is SQL text kept by
 // name in the table StoredProcedures (Name, Body) of that database, and runs with the RPC's
-// parameters bound by name. No password is checked. Run: mono SqlServer.exe PORT DATABASE-FILE
+// NVARCHAR and INT parameters bound by name. No password is checked.
+// Run: mono SqlServer.exe PORT DATABASE-FILE
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -143,7 +144,7 @@ namespace SqlServer
     }
 
     // An RPC call: the procedure's name, option flags, then each parameter's name, status, type
-    // and value. SqlClient sends string values as NVARCHAR.
+    // and value. SqlClient sends string values as NVARCHAR, unless another type is declared.
     private static void Call(BinaryWriter reply, SqliteDb db, byte[] message)
     {
       BinaryReader oReader = new BinaryReader(new MemoryStream(message), Encoding.Unicode);
@@ -155,9 +156,15 @@ namespace SqlServer
       {
         string arg = Encoding.Unicode.GetString(oReader.ReadBytes(oReader.ReadByte() * 2));
         oReader.ReadByte();
-        if (oReader.ReadByte() != 0xE7)
+        byte kind = oReader.ReadByte();
+        if (kind == 0x26 && oReader.ReadByte() == 4) // INT: its length, then its value
         {
-          Error(reply, "The stand-in takes NVARCHAR parameters only.", 0xFE);
+          args[arg] = oReader.ReadByte() == 0 ? null : oReader.ReadInt32().ToString(CultureInfo.InvariantCulture);
+          continue;
+        }
+        if (kind != 0xE7)
+        {
+          Error(reply, "The stand-in takes NVARCHAR and INT parameters only.", 0xFE);
           return;
         }
         oReader.ReadBytes(2 + 5);

@@ -1,6 +1,8 @@
 // Stand-in for the OLE DB classes and the Jet provider with its Access data file, with only the
 // members that CWrapperData calls. It hands the SQL to SQLite on the file that the connect string's
-// Data Source names; the password part is accepted and not checked.
+// Data Source names; the password part is accepted and not checked. A stored query is SQL text kept
+// by name in a table StoredProcedures (Name, Body), run with the command's parameters bound by name.
+using System.Collections.Generic;
 using System.Data.Common;
 
 namespace System.Data.OleDb
@@ -62,11 +64,21 @@ namespace System.Data.OleDb
 
     public CommandType CommandType { get; set; }
 
+    public List<OleDbParameter> Parameters { get; } = new List<OleDbParameter>();
+
     internal DataTable Execute()
     {
       try
       {
-        return _oConnection.Db.Execute(_CommandText, null);
+        Dictionary<string, string> args = new Dictionary<string, string>();
+        foreach (OleDbParameter oParam in Parameters)
+          args[oParam.ParameterName] = Convert.ToString(oParam.Value);
+        if (CommandType != CommandType.StoredProcedure)
+          return _oConnection.Db.Execute(_CommandText, args);
+        DataTable oBody = _oConnection.Db.Execute("SELECT Body FROM StoredProcedures WHERE Name = @Name", new Dictionary<string, string> { { "@Name", _CommandText } });
+        if (oBody.Rows.Count == 0)
+          throw new OleDbException("The stored query '" + _CommandText + "' is not found.");
+        return _oConnection.Db.Execute(oBody.Rows[0][0].ToString(), args);
       }
       catch (DataException ex)
       {
@@ -89,6 +101,13 @@ namespace System.Data.OleDb
     public void Dispose()
     {
     }
+  }
+
+  public sealed class OleDbParameter
+  {
+    public string ParameterName { get; set; }
+    public object Value { get; set; }
+    public ParameterDirection Direction { get; set; }
   }
 
   public sealed class OleDbDataAdapter : IDisposable

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.IO;
 using myDictionaryGenieWrapper;
 using Xunit;
@@ -91,6 +92,11 @@ namespace myDictionaryGenie.Tests
       Assert.Single(oData.DbOutputDataTable.Rows);
       Assert.Equal("True", oData.DbSet("Action", "UPDATE Settings SET TermsAccepted = 1"));
       Assert.Equal(1, oData.DbOutputObject);
+
+      // A stored query of the stand-in lives in its table StoredProcedures, here for this connection only.
+      Assert.Equal("True", oData.DbSet("Action", "CREATE TEMP TABLE StoredProcedures (Name, Body); INSERT INTO StoredProcedures VALUES ('Accepted', 'SELECT count(*) FROM Settings WHERE TermsAccepted = @Accepted')"));
+      Assert.Equal("True", oData.DbSet("SelectSingleData", "Accepted", true, new ArrayList { new CParams { ParamName = "@Accepted", ParamValue = "1" } }));
+      Assert.Equal(1L, oData.DbOutputObject);
 
       Assert.Equal("Unknown or missing query type", oData.DbSet("SelectAll", "SELECT * FROM Settings"));
       Assert.Contains("no such table: Missing", oData.DbSet("SelectMultiRows", "SELECT * FROM Missing"));

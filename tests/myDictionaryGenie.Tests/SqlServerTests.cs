@@ -34,9 +34,22 @@ namespace myDictionaryGenie.Tests
         ArrayList oParams = new ArrayList { new CParams { ParamName = "@Name", ParamValue = "river" } };
         Assert.Equal("True", oData.DbSet("SelectMultiRows", "GetMeaning", true, oParams));
         Assert.Equal("a stream", Assert.Single(oData.DbOutputDataTable.Rows.Cast<System.Data.DataRow>()).ItemArray[0]);
+        // A declared type is sent: "007" goes as the INT 7.
+        Assert.Equal("True", oData.DbSet("Action", "INSERT INTO StoredProcedures VALUES ('Echo', 'SELECT @Count')"));
+        oParams = new ArrayList { new CParams { ParamName = "@Count", ParamValue = "007", ParamDataType = System.Data.SqlDbType.Int } };
+        Assert.Equal("True", oData.DbSet("SelectSingleData", "Echo", true, oParams));
+        Assert.Equal("7", oData.DbOutputObject);
 
         Assert.Contains("no such table: Missing", oData.DbSet("SelectMultiRows", "SELECT * FROM Missing"));
         Assert.Equal("True", oData.DbClose());
+
+        // No server listens here; the message does not show the password.
+        oData.DbServerName = "127.0.0.1,14331";
+        oData.DbPassword = "a;secret";
+        oData.DbConnectionTimeout = 1;
+        string strResult = oData.DbOpen("");
+        Assert.Contains("Password=*****;", strResult);
+        Assert.DoesNotContain("secret", strResult);
       }
       finally
       {

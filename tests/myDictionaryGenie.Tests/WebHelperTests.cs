@@ -6,8 +6,11 @@ namespace myDictionaryGenie.Tests
   public class WebHelperTests
   {
     [Fact]
-    public void GetDataProperCaseAndABadSplitPattern()
+    public void MarkersGetDataProperCaseAndABadSplitPattern()
     {
+      Assert.Equal("True", CGlobalWeb.GetSubstring_FromStartEnd("<b>|<i>", "a<b>x<i>word</i></b>", "</i>"));
+      Assert.Equal("word", CGlobalWeb.webPageOutput);
+
       Assert.Equal("True", CGlobalWeb.GetData(";", "first;second"));
       Assert.Equal("first", CGlobalWeb.webPageOutput);
       Assert.Equal("Unable to get data.", CGlobalWeb.GetData("#", "first;second"));
