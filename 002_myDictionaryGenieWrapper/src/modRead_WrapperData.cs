@@ -127,12 +127,11 @@ namespace myDictionaryGenieWrapper
             }
             catch (SqlException oDBException)
             {
-                //The connect string is shown with its password masked
-                return oDBException.Message + "Connect string: " + Regex.Replace(_DbConnectString, @"(Password|Pwd)\s*=\s*(""(""""|[^""])*""|'(''|[^'])*'|[^;]*)", "$1=*****", RegexOptions.IgnoreCase);
+                return oDBException.Message + "Connect string: " + _Get_DbConnectStringMasked();
             }
             catch (Exception oException)
             {
-                return oException.Message + "Connect string: " + Regex.Replace(_DbConnectString, @"(Password|Pwd)\s*=\s*(""(""""|[^""])*""|'(''|[^'])*'|[^;]*)", "$1=*****", RegexOptions.IgnoreCase);
+                return oException.Message + "Connect string: " + _Get_DbConnectStringMasked();
             }
 
             return "False";
@@ -286,6 +285,12 @@ namespace myDictionaryGenieWrapper
                 default:
                     return "Unable to build data source connect string. Data source type empty.";
             }
+        }
+
+        //The connect string for messages, with its password masked
+        private string _Get_DbConnectStringMasked()
+        {
+            return Regex.Replace(_DbConnectString, @"(Password|Pwd)\s*=\s*(""(""""|[^""])*""|'(''|[^'])*'|[^;]*)", "$1=*****", RegexOptions.IgnoreCase);
         }
 
         private string _DbSet_SelectSingleData(bool pStoredProc, string pQuery, ArrayList pArrayListParams)
