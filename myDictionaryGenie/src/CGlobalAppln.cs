@@ -12,17 +12,15 @@ namespace myDictionaryGenie
 
 		public static void LogMessage(string pModule, string pMethod, string pTask, string pStatus, string pMsg)
 		{
-			// This is a tab character, so each log entry is tab-separated despite the variable
-			// name.
-			char chrComma = '\u0009';
+			char chrTab = '\t';
 			
 			// Entries accumulate in a shared string with no limit; each one is terminated by a
 			// newline.
-			ApplnDebugString += DateTime.Now.ToString() + chrComma + 
-			                    pModule + chrComma + 
-			                    pMethod + chrComma + 
-			                    pTask + chrComma +  
-			                    pStatus + chrComma +
+			ApplnDebugString += DateTime.Now.ToString() + chrTab + 
+			                    pModule + chrTab + 
+			                    pMethod + chrTab + 
+			                    pTask + chrTab +  
+			                    pStatus + chrTab +
 			                    pMsg + System.Environment.NewLine;
 		}
 	}
