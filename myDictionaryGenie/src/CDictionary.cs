@@ -343,7 +343,6 @@ namespace myDictionaryGenie
 			string strResult = "";
 			string strTask = "";
 			string strModule ="";
-			int iAttempts = 1;
 							
 			try 
 			{
@@ -363,7 +362,6 @@ namespace myDictionaryGenie
 					LogMessage("CDictionary", strModule, strTask, "Error", "Error: " + strResult);
 					LogMessage("CDictionary", strModule, strTask, "End", "Done. Processing Time: " + ProcessingTime);				
 					
-					iAttempts += 1;
 					LogMessage("CDictionary", strModule, strTask, "Begin", "Re-fetching Website Html.....Word: " + WordLookup);
 					LogMessage("CDictionary", strModule, "URL", "Info", "URL: " + CGlobalWeb.webPageUrl);
 				

@@ -22,7 +22,7 @@ namespace myDictionaryGenie
         // unchanged.
         foreach (System.Speech.Synthesis.InstalledVoice voice in SpeechObj.GetInstalledVoices())
         {
-          CGlobalAppln.SettingsSpeechVoiceName = voice.VoiceInfo.Name.ToString();
+          CGlobalAppln.SettingsSpeechVoiceName = voice.VoiceInfo.Name;
 
           CGlobalAppln.LogMessage("CGlobalSpeech", "SpeechObjectCreate", Location, "Info", "Voice Name: " + CGlobalAppln.SettingsSpeechVoiceName);
           break;

@@ -67,7 +67,7 @@ namespace myDictionaryGenie
         System.Globalization.TextInfo textInfo = currentCultureInfo.TextInfo;
         return textInfo.ToTitleCase(pData);
       }
-      catch (System.Exception exc)
+      catch (System.Exception)
       {
         return pData;
       }
