@@ -259,7 +259,6 @@ namespace myDictionaryGenieWrapper
 
                     //Please note that the mdb name needs to be treated as program
                     //name and given the complete path (like c:\test\mydb.mdb)
-                    strMdbLocation = "";
                     strMdbLocation = DbServerName + "\\" + DbDatabaseName;
                     if (System.IO.File.Exists(strMdbLocation))
                     {
@@ -383,7 +382,6 @@ namespace myDictionaryGenieWrapper
         {
             string PropResult = "";
             string strSQL = "";
-            DbOutputDataTable = null;
             DbOutputDataTable = new DataTable();
             
             if (DbDatasourceType == "SQLSERVER")
